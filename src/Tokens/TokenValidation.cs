@@ -1,4 +1,3 @@
-using Jalronor.Sdk.Composition.Access;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 
