@@ -1,8 +1,11 @@
 using Jalronor.Sdk.Application.Pipeline;
 using Jalronor.Sdk.Domain;
+using Jalronor.Sdk.Domain.Identifiers;
 using Jalronor.Sdk.Security.Authorization;
 using Jalronor.Sdk.Security.DependencyInjection;
 using Jalronor.Sdk.Security.Execution;
+using Jalronor.Sdk.Security.Identity;
+using Jalronor.Sdk.Security.Tenants;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Security.Tests;
@@ -25,6 +28,12 @@ public sealed class AuthorizationTests
     public sealed record WhoAmI;
 
     public sealed record Undeclared;
+
+    [RequiresVerifiedEmail]
+    [AuthenticatedWork]
+    public record InviteMember;
+
+    public sealed record InviteAgain : InviteMember;
 
     private static IServiceProvider Composed(params (string Key, string? Value)[] settings)
     {
@@ -125,6 +134,37 @@ public sealed class AuthorizationTests
 
         Pipeline.SignIn(services, "notes.notes:write");
         Assert.Equal(["note"], await behavior.Handle(new WriteNote(), Handler, CancellationToken.None).ToListAsync());
+    }
+
+    [Fact]
+    public async Task Work_that_requires_a_verified_email_runs_only_for_a_proven_address_or_where_the_application_covers_it()
+    {
+        IServiceProvider SignedIn(bool verified, WorkWithoutAProvenAddress? covered = null)
+        {
+            var host = HostScope.Of();
+            host.AddSecurity(composition => composition.Authorizing());
+            if (covered is not null)
+            {
+                host.Services.AddSingleton(covered);
+            }
+
+            var services = host.Services.BuildServiceProvider().CreateScope().ServiceProvider;
+            var user = new AuthenticatedUser { Id = new UserId(Guid.NewGuid()), Access = AccessGrant.Nothing, IsEmailVerified = verified };
+            services.GetRequiredService<ExecutionScope>().Set(new ResolvedExecutionContext { User = user, Tenant = NoTenant.Instance });
+
+            return services;
+        }
+
+        Assert.Equal("done", await Pipeline.Run(SignedIn(verified: true), new InviteMember()));
+
+        var unproven = SignedIn(verified: false);
+        Assert.Equal("security.email_not_verified", (await Pipeline.Refused(unproven, new InviteMember())).Code);
+        Assert.Equal("security.email_not_verified", (await Pipeline.Refused(unproven, new InviteAgain())).Code);
+        Assert.Equal("done", await Pipeline.Run(unproven, new WhoAmI()));
+
+        var covered = SignedIn(verified: false, WorkWithoutAProvenAddress.Of(typeof(InviteAgain)));
+        Assert.Equal("done", await Pipeline.Run(covered, new InviteAgain()));
+        Assert.Equal("security.email_not_verified", (await Pipeline.Refused(covered, new InviteMember())).Code);
     }
 
     private sealed class Failing(Error error) : IAuthorizationRule<WriteNote>

@@ -68,4 +68,13 @@ public static class AuthorizationErrors
         Code = "security.not_authenticated",
         Message = "This work is done on behalf of somebody, and nobody is signed in.",
     };
+
+    /// <summary>
+    /// Where the work may only be done by a user whose e-mail address has been verified, and this user's has not.
+    /// </summary>
+    public static readonly Error EmailNotVerified = new()
+    {
+        Code = "security.email_not_verified",
+        Message = "This work is done only for a user whose e-mail address has been verified, and this user's has not.",
+    };
 }

@@ -108,6 +108,9 @@ public static class ServiceCollectionExtensions
         InFrontOf(services, typeof(IPipelineBehavior<,>), typeof(AuthorizationBehavior<,>));
         // Streams take a separate pipeline type, so they need their own behavior placed first.
         InFrontOf(services, typeof(IStreamPipelineBehavior<,>), typeof(AuthorizationStreamBehavior<,>));
+        // Both behaviors run every rule registered for the work, so the proven address that
+        // RequiresVerifiedEmail asks for is decided there, for every request.
+        services.AddTransient(typeof(IAuthorizationRule<>), typeof(VerifiedEmailRule<>));
 
         return services;
     }
