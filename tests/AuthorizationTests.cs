@@ -1,11 +1,8 @@
 using Jalronor.Sdk.Application.Pipeline;
 using Jalronor.Sdk.Domain;
-using Jalronor.Sdk.Domain.Identifiers;
 using Jalronor.Sdk.Security.Authorization;
 using Jalronor.Sdk.Security.DependencyInjection;
 using Jalronor.Sdk.Security.Execution;
-using Jalronor.Sdk.Security.Identity;
-using Jalronor.Sdk.Security.Tenants;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Security.Tests;
@@ -149,8 +146,7 @@ public sealed class AuthorizationTests
             }
 
             var services = host.Services.BuildServiceProvider().CreateScope().ServiceProvider;
-            var user = new AuthenticatedUser { Id = new UserId(Guid.NewGuid()), Access = AccessGrant.Nothing, IsEmailVerified = verified };
-            services.GetRequiredService<ExecutionScope>().Set(new ResolvedExecutionContext { User = user, Tenant = NoTenant.Instance });
+            Pipeline.SignIn(services, verified);
 
             return services;
         }

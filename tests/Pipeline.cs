@@ -43,14 +43,21 @@ internal static class Pipeline
     }
 
     /// <summary>
-    /// Sets the scope to a signed-in user holding <paramref name="accesses"/>.
+    /// Sets the scope to a signed-in user holding <paramref name="accesses"/>, whose address is not verified.
     /// </summary>
     public static AuthenticatedUser SignIn(IServiceProvider services, params string[] accesses)
+        => SignIn(services, emailVerified: false, accesses);
+
+    /// <summary>
+    /// Sets the scope to a signed-in user holding <paramref name="accesses"/>.
+    /// </summary>
+    public static AuthenticatedUser SignIn(IServiceProvider services, bool emailVerified, params string[] accesses)
     {
         var user = new AuthenticatedUser
         {
             Id = new UserId(Guid.NewGuid()),
             Access = AccessGrant.Of(accesses.Select(access => Access.Parse(access))),
+            IsEmailVerified = emailVerified,
         };
 
         services.GetRequiredService<ExecutionScope>().Set(new ResolvedExecutionContext { User = user, Tenant = NoTenant.Instance });
