@@ -16,9 +16,9 @@ public interface ICurrentUser
     UserId? Id { get; }
 
     /// <summary>
-    /// What the user is called where they are asked for.
+    /// What the user is called where they are asked for — <see langword="null"/> where nobody is signed in or none was given.
     /// </summary>
-    string Name { get; }
+    string? Name { get; }
 
     /// <summary>
     /// What the user is allowed to do.
