@@ -54,7 +54,7 @@ public static class ServiceCollectionExtensions
         // ValidateOnStart makes a bad key set stop the host at start rather than at the first
         // encryption.
         services.AddOptions<SecretOptions>()
-            .Bind(configuration.GetSection("Secrets"))
+            .Bind(configuration.GetSection(SecretOptions.SectionName))
             .ValidateOnStart();
 
         services.AddSingleton<IValidateOptions<SecretOptions>, SecretKeysValidator>();
@@ -68,8 +68,8 @@ public static class ServiceCollectionExtensions
             return SecretKeyRing.Of(
                 options.EncryptionKeys.ToArray(),
                 options.ActiveKeyId,
-                "Secrets:EncryptionKeys",
-                "Secrets:ActiveKeyId");
+                SecretOptions.KeysSetting,
+                SecretOptions.ActiveKeySetting);
         });
 
         services.TryAddSingleton<ISecretCipher, AesGcmSecretCipher>();
@@ -93,10 +93,10 @@ public static class ServiceCollectionExtensions
             return services; // Registered already.
         }
 
-        services.AddAppSettings(settings => settings.Define<AuthorizationOptions>("Authorization"));
+        services.AddAppSettings(settings => settings.Define<AuthorizationOptions>(AuthorizationOptions.SectionName));
 
         services.AddOptions<AuthorizationOptions>()
-            .Bind(configuration.GetSection("Authorization"))
+            .Bind(configuration.GetSection(AuthorizationOptions.SectionName))
             .ValidateDataAnnotations()
             .ValidateOnStart();
 
@@ -147,10 +147,10 @@ public static class ServiceCollectionExtensions
         ArgumentNullException.ThrowIfNull(services);
         ArgumentNullException.ThrowIfNull(configuration);
 
-        services.AddAppSettings(settings => settings.Define<TokenOptions>("Authentication"));
+        services.AddAppSettings(settings => settings.Define<TokenOptions>(TokenOptions.SectionName));
 
         services.AddOptions<TokenOptions>()
-            .Bind(configuration.GetSection("Authentication"))
+            .Bind(configuration.GetSection(TokenOptions.SectionName))
             .Validate(
                 options => string.IsNullOrWhiteSpace(options.SigningKey)
                     || SigningKeyMaterial.TryDecode(options.SigningKey, out _),
@@ -160,9 +160,9 @@ public static class ServiceCollectionExtensions
                 options =>
                     string.IsNullOrWhiteSpace(options.SigningKey)
                     || !SigningKeyMaterial.TryDecode(options.SigningKey, out var material)
-                    || material.Length >= 32,
+                    || material.Length >= TokenOptions.MinimumSigningKeyBytes,
                 $"'Authentication:{nameof(TokenOptions.SigningKey)}' has to be at least " +
-                $"{32} bytes once decoded.")
+                $"{TokenOptions.MinimumSigningKeyBytes} bytes once decoded.")
             .Validate(
                 options => string.IsNullOrWhiteSpace(options.PreviousSigningKey)
                     || SigningKeyMaterial.TryDecode(options.PreviousSigningKey, out _),
@@ -172,9 +172,9 @@ public static class ServiceCollectionExtensions
                 options =>
                     string.IsNullOrWhiteSpace(options.PreviousSigningKey)
                     || !SigningKeyMaterial.TryDecode(options.PreviousSigningKey, out var material)
-                    || material.Length >= 32,
+                    || material.Length >= TokenOptions.MinimumSigningKeyBytes,
                 $"'Authentication:{nameof(TokenOptions.PreviousSigningKey)}' has to be at least " +
-                $"{32} bytes once decoded.")
+                $"{TokenOptions.MinimumSigningKeyBytes} bytes once decoded.")
             .Validate(
                 options => options.AccessTokenLifetime > TimeSpan.Zero,
                 $"'Authentication:{nameof(TokenOptions.AccessTokenLifetime)}' has to be longer than nothing.")
