@@ -65,7 +65,7 @@ public static class Ed25519Keys
                 : null;
 
     internal static string KeyIdOf(ReadOnlySpan<byte> publicKey)
-        => Base64Url.EncodeToString(SHA256.HashData(publicKey)[..(16)]);
+        => Base64Url.EncodeToString(SHA256.HashData(publicKey)[..16]);
 
     /// <summary>
     /// Decodes base64 into a buffer sized from an upper bound on the decoded length, then shrunk to fit.

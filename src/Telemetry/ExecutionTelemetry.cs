@@ -45,12 +45,12 @@ public static class ExecutionTelemetry
         // it is kept rather than cleared.
         if (context.Tenant.TenantId is { } tenantId)
         {
-            activity.SetBaggage(TenantBaggage, Identifier.ToCanonicalString(tenantId));
+            activity.SetBaggage(TenantBaggage, tenantId.ToCanonicalString());
         }
 
         if (context.User.Id is { } userId)
         {
-            activity.SetBaggage(UserBaggage, Identifier.ToCanonicalString(userId));
+            activity.SetBaggage(UserBaggage, userId.ToCanonicalString());
         }
 
         // Written last. An empty string is still written as a value, because only null is skipped.
