@@ -15,7 +15,7 @@ public class RequiresPermissionAttribute : Attribute
     public RequiresPermissionAttribute(string permission, AccessLevel level)
     {
         // With a single access, Matching makes no difference.
-        Access = [new Access() { Permission = permission, Level = level }];
+        Access = [new Access { Permission = permission, Level = level }];
     }
 
     /// <summary>
@@ -32,12 +32,9 @@ public class RequiresPermissionAttribute : Attribute
             throw new ArgumentException("A command or a query that declares the access it takes names at least one.", nameof(accesses));
         }
 
-        List<Authorization.Access> all = [];
         // Parse runs when the attribute is read by reflection. An unreadable access therefore
         // throws there, which for AuthorizationDecision is its type initialiser.
-        all.AddRange(accesses.Select(written => Authorization.Access.Parse(written, null)));
-
-        Access = all;
+        Access = [.. accesses.Select(written => Authorization.Access.Parse(written, null))];
     }
 
     /// <summary>
@@ -47,12 +44,9 @@ public class RequiresPermissionAttribute : Attribute
     {
         ArgumentNullException.ThrowIfNull(accesses);
 
-        List<Authorization.Access> all = [];
         // The copy comes before the emptiness check, so a lazy sequence is enumerated once, and
         // later changes to it do not reach Access.
-        all.AddRange(accesses);
-
-        Access = all;
+        Access = [.. accesses];
 
         if (Access.Count is 0)
         {
@@ -107,9 +101,6 @@ public class RequiresPermissionAttribute : Attribute
             return Access;
         }
 
-        List<Access> missing = [];
-        missing.AddRange(Access.Where(access => !granted.Allows(access)));
-
-        return missing;
+        return [.. Access.Where(access => !granted.Allows(access))];
     }
 }
